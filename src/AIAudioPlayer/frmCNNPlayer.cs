@@ -80,11 +80,15 @@ namespace AIAudioPlayer
 
             this.Text = AppName + " " + Version;
 
+            // The "Repeat list" box shows and sets the option that the next-song logic reads.
+            chkRepeat.Checked = Options_RepeatList;
+            chkRepeat.CheckedChanged += (s, ev) => Options_RepeatList = chkRepeat.Checked;
+
             // Load playlist and settings
             if (!LoadSettings())
             {
                 // Or set default stuff
-                string exePath = Path.GetDirectoryName(Application.ExecutablePath);
+                string exePath = AppDomain.CurrentDomain.BaseDirectory;
                 // The {AppExe} placeholder becomes the executable's folder.
                 string demoPath = _toNativeSeparators(_demosong.Replace("{AppExe}", exePath));
                 _SetPlaylistItems(new List<string> { demoPath});

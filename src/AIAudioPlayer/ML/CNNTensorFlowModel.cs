@@ -59,7 +59,7 @@ namespace AIAudioPlayer.ML
         public bool Init()
         {
             // Path of exe
-            string exeLocation = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+            string exeLocation = AppDomain.CurrentDomain.BaseDirectory;
             string workingFolder = _toNativeSeparators(modelPath.Replace("{AppExe}", exeLocation));
 
             model = mlContext.Model.LoadTensorFlowModel(workingFolder);

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using static Microsoft.ML.DataOperationsCatalog;
-using static MLModel1;
+using static AIAudioPlayer.ML.MLModel1;
 
 namespace AIAudioPlayer.ML
 {

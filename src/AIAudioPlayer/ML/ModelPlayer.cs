@@ -1,5 +1,4 @@
 using GalsaRix;
-using GalsaRix.UI2_MagicWindows;
 using Microsoft.ML;
 using System;
 using System.Threading;

@@ -152,13 +152,13 @@ namespace AIAudioPlayer.ML
                 0,
                 audioDataLen,
                 0,
-                channelsN: 2);
+                stepI: 2);
 
             List<AudioFFTAnalysis.FFTResultData> fftResultsInput_C1 = audioFFTAnalysis.GetSpectrumFromAudio(
                 0,
                 audioDataLen,
                 1,
-                channelsN: 2);
+                stepI: 2);
 
             if (fftResultsInput_C0 != null && fftResultsInput_C1 != null)
             {
