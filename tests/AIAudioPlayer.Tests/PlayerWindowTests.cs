@@ -71,6 +71,7 @@ namespace AIAudioPlayer.Tests
 
                 w.Click("btnStop");
                 Assert.False(w.Player.IsPlaying);
+                Assert.False(((System.Threading.Thread)TestEnv.Field(w.Player, "thread_play")).IsAlive);
                 int stoppedAt = w.Player.CurSamplePos;
                 w.Click("btnPlay");
                 Assert.True(TestEnv.WaitFor(() => w.Player.CurSamplePos > stoppedAt));
@@ -85,6 +86,8 @@ namespace AIAudioPlayer.Tests
             {
                 Assert.True(w.Form.LoadAudioFile(LongSong));
                 w.Click("btnStop");
+                w.Click("btnRewind");
+                Assert.Equal(0, w.Player.CurSamplePos);
                 w.Click("btnForward5");
                 Assert.Equal(5 * 44100 * 2, w.Player.CurSamplePos);
                 w.Click("btnForward5");

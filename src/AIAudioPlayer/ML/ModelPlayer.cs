@@ -149,7 +149,6 @@ namespace AIAudioPlayer.ML
                     }
                 }             
                 Thread.Sleep(20);
-                Application.DoEvents();
             }
             // When the play loop ends, the look-ahead thread ends too.
             _thread_runModel_Stop = true;
@@ -211,11 +210,12 @@ namespace AIAudioPlayer.ML
             {
                 _timerIsFinished.Stop();
                 _thread_runModel_Stop = true;
+                // Cleared before the joins: the play loop runs while it is set.
+                _isPlaying = false;
                 if (thread_runModel.IsAlive)
                     thread_runModel.Join();
-                if (thread_runModel.IsAlive)
+                if (thread_play.IsAlive)
                     thread_play.Join();
-                _isPlaying = false; 
             }
         }
 
@@ -267,16 +267,24 @@ namespace AIAudioPlayer.ML
             var resultInCache = _modelWrapper.GetCachedResult_ForWindow(win1I, ref res);
             if (!resultInCache || !res.valid)
             {
-                _modelWrapper.NextBlockWindowI = win1I;
-                _modelWrapper.ProcessNextBlock();
+                // Both threads come here: the index is set and its block processed under the
+                // wrapper's lock, so the other thread cannot move the index in between.
+                lock (_modelWrapper)
+                {
+                    _modelWrapper.NextBlockWindowI = win1I;
+                    _modelWrapper.ProcessNextBlock();
+                }
                 result += 0x02;
             }
             res = new ModelPlayer_ModelWrapper.ProcessBlock_Result();
             resultInCache = _modelWrapper.GetCachedResult_ForWindow(win2I, ref res);
             if (!resultInCache || !res.valid)
             {
-                _modelWrapper.NextBlockWindowI = win2I;
-                _modelWrapper.ProcessNextBlock();
+                lock (_modelWrapper)
+                {
+                    _modelWrapper.NextBlockWindowI = win2I;
+                    _modelWrapper.ProcessNextBlock();
+                }
                 result += 0x04;
             }
             return (runModel_Result)result;
