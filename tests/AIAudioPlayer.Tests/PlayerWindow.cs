@@ -59,7 +59,6 @@ namespace AIAudioPlayer.Tests
 
         public void Dispose()
         {
-            Player?.Stop();
             Form.Close();
             Form.Dispose();
         }

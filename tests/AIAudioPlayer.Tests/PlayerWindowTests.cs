@@ -237,7 +237,7 @@ namespace AIAudioPlayer.Tests
         }
 
         [Fact]
-        public void Playlist_SortFlipsDeleteRemovesTheSelectedAndClearEmpties()
+        public void Playlist_SortFlipsDeleteRemovesTheSelectedDropAddsAndClearEmpties()
         {
             using (var w = new PlayerWindow())
             {
@@ -251,6 +251,12 @@ namespace AIAudioPlayer.Tests
                 w.Playlist.SelectedIndex = 1;
                 TestEnv.Raise(w.Playlist, "OnKeyDown", new KeyEventArgs(Keys.Delete));
                 Assert.Equal("a.mp3,c.mp3", order());
+
+                // Files dropped from outside, below the items, are added at the end.
+                var files = new DataObject(DataFormats.FileDrop, new[] { "/m/d.mp3", "/m/e.wav" });
+                Point below = w.Playlist.PointToScreen(new Point(5, w.Playlist.Height - 5));
+                TestEnv.Raise(w.Playlist, "OnDragDrop", new DragEventArgs(files, 0, below.X, below.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+                Assert.Equal("a.mp3,c.mp3,d.mp3,e.wav", order());
 
                 w.Tool("btnPlaylistClear").PerformClick();
                 Assert.Empty(w.Playlist.Items);
