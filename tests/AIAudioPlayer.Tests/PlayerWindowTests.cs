@@ -9,14 +9,22 @@ namespace AIAudioPlayer.Tests
         static readonly string SongB = TestEnv.Tone("b.wav", 1.5, 44100, 0.5f, 330, 550);
         static readonly string LongSong = TestEnv.Tone("long.wav", 12, 44100, 0.5f, 440, 440);
 
+        /// <summary>
+        /// The Mix panel's rows, each a label, a slider, Solo and Mute.
+        /// </summary>
+        static Control[] MixRows(PlayerWindow w)
+        {
+            return w.Get<Panel>("panelMix").Controls[0].Controls.Cast<Control>().ToArray();
+        }
+
         static TrackBar[] MixSliders(PlayerWindow w)
         {
-            return w.Get<Panel>("panelMix").Controls[0].Controls.Cast<Control>().Select(row => row.Controls.OfType<TrackBar>().Single()).ToArray();
+            return MixRows(w).Select(row => row.Controls.OfType<TrackBar>().Single()).ToArray();
         }
 
         static CheckBox MixBox(PlayerWindow w, int row, string text)
         {
-            return w.Get<Panel>("panelMix").Controls[0].Controls[row].Controls.OfType<CheckBox>().Single(c => c.Text == text);
+            return MixRows(w)[row].Controls.OfType<CheckBox>().Single(c => c.Text == text);
         }
 
         [Fact]
@@ -26,8 +34,7 @@ namespace AIAudioPlayer.Tests
             {
                 Assert.Equal("AI Audio Player 0.1", w.Form.Text);
                 Assert.True(((CNNTensorFlowModel)TestEnv.Field(w.Form, "_model")).FitCalled);
-                var rows = w.Get<Panel>("panelMix").Controls[0].Controls.Cast<Control>();
-                Assert.Equal(new[] { "Vox", "Drums", "Bass", "Other" }, rows.Select(r => r.Controls.OfType<Label>().Single().Text));
+                Assert.Equal(new[] { "Vox", "Drums", "Bass", "Other" }, MixRows(w).Select(r => r.Controls.OfType<Label>().Single().Text));
                 Assert.All(MixSliders(w), t => Assert.Equal(85, t.Value));
                 var demo = (PlaylistItem)w.Playlist.Items.Cast<object>().Single();
                 Assert.True(File.Exists(demo.filePath), demo.filePath);
@@ -102,7 +109,7 @@ namespace AIAudioPlayer.Tests
 
                 // Released after a drag to a quarter of the bar: the seek lands on an even sample there.
                 var bar = w.Get<HScrollBar>("scrollTimePos");
-                typeof(frmCNNPlayer).GetField("_scrollTimePos_lastEventValue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(w.Form, bar.Maximum / 4);
+                TestEnv.SetField(w.Form, "_scrollTimePos_lastEventValue", bar.Maximum / 4);
                 TestEnv.Raise(bar, "OnMouseCaptureChanged", EventArgs.Empty);
                 Assert.Equal(0, w.Player.CurSamplePos % 2);
                 Assert.InRange(w.Player.CurSamplePos, w.Player.FileLenghSamples / 4 - 2, w.Player.FileLenghSamples / 4);

@@ -54,9 +54,19 @@ namespace AIAudioPlayer.Tests
             return folder;
         }
 
+        static FieldInfo FieldOf(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+        }
+
         public static object Field(object target, string name)
         {
-            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+            return FieldOf(target, name).GetValue(target);
+        }
+
+        public static void SetField(object target, string name, object value)
+        {
+            FieldOf(target, name).SetValue(target, value);
         }
 
         /// <summary>
