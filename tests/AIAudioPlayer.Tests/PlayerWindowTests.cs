@@ -259,10 +259,11 @@ namespace AIAudioPlayer.Tests
                 TestEnv.Raise(w.Playlist, "OnKeyDown", new KeyEventArgs(Keys.Delete));
                 Assert.Equal("a.mp3,c.mp3", order());
 
-                // Files dropped from outside, below the items, are added at the end.
+                // Files dropped from outside onto an item are added at the end, the rest in order.
                 var files = new DataObject(DataFormats.FileDrop, new[] { "/m/d.mp3", "/m/e.wav" });
-                Point below = w.Playlist.PointToScreen(new Point(5, w.Playlist.Height - 5));
-                TestEnv.Raise(w.Playlist, "OnDragDrop", new DragEventArgs(files, 0, below.X, below.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+                Rectangle row = w.Playlist.GetItemRectangle(1);
+                Point onto = w.Playlist.PointToScreen(new Point(row.X + 5, row.Y + row.Height / 2));
+                TestEnv.Raise(w.Playlist, "OnDragDrop", new DragEventArgs(files, 0, onto.X, onto.Y, DragDropEffects.Copy, DragDropEffects.Copy));
                 Assert.Equal("a.mp3,c.mp3,d.mp3,e.wav", order());
 
                 w.Tool("btnPlaylistClear").PerformClick();

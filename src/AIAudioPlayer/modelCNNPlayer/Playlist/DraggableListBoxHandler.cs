@@ -11,7 +11,7 @@ namespace AIAudioPlayer.modelCNNPlayer.Playlist
     public class DraggableListBoxHandler
     {
         private ListBox _listBox;
-        private int _draggedIndex;
+        private int _draggedIndex = -1;
         private Point _startLocation;
         /// <summary>
         /// Starts true so mouse moves are ignored until a button press arms a drag.
@@ -40,20 +40,22 @@ namespace AIAudioPlayer.modelCNNPlayer.Playlist
                     // right and 6 down gives about 8.5.
                     if (drag > 8)
                     {
-                        _draggedIndex = _listBox.IndexFromPoint(e.Location);
+                        _draggedIndex = _listBox.IndexFromPoint(_startLocation);
                         if (_draggedIndex != -1)
                             _listBox.DoDragDrop(_listBox.Items[_draggedIndex],
                                 DragDropEffects.Move);
                         // DoDragDrop returns only when the drop ends, so resetting here allows one
                         // drag per press.
                         _started = true;
+                        _draggedIndex = -1;
                     }
                 }
             };
 
             _listBox.DragOver += (s, e) =>
             {
-                e.Effect = DragDropEffects.Move;
+                if (_draggedIndex != -1)
+                    e.Effect = DragDropEffects.Move;
             };
 
             _listBox.DragDrop += (s, e) =>
@@ -63,7 +65,7 @@ namespace AIAudioPlayer.modelCNNPlayer.Playlist
 
                 // A drop outside any item does nothing. The item is removed before it is inserted,
                 // so it ends up at the target index.
-                if (index != -1)
+                if (index != -1 && _draggedIndex != -1)
                 {
                     object item = _listBox.Items[_draggedIndex];
                     _listBox.Items.RemoveAt(_draggedIndex);
