@@ -183,6 +183,7 @@ namespace GalsaRix
 
                 timer.Stop();
                 int pos = 0;
+                endSample = Math.Min(endSample, audioData.Length);
                 float[] monoMix = new float[endSample - startSample];
                 Array.Copy(audioData, startSample, monoMix, 0, endSample - startSample);
 
@@ -210,9 +211,11 @@ namespace GalsaRix
             Array.Copy(audioData, startSample, monoMix, 0, endSample - startSample);
 
             // Peak-normalises with 20% headroom. Example: a peak of 0.6 gives a divisor of 0.72,
-            // so the new peak is about 0.83. An empty range makes Max throw.
+            // so the new peak is about 0.83. A silent range is written as it is. An empty range
+            // makes Max throw.
             float maxValue = Math.Max(monoMix.Max(), Math.Abs(monoMix.Min()));
             maxValue *= 1.2f;
+            if (maxValue == 0) maxValue = 1;
             for (int i = 0; i < monoMix.Length; i++)
                 monoMix[i] /= maxValue;
             WavWriter.WriteWav(filePath, sampleRate, 16, 2, monoMix);
@@ -287,7 +290,7 @@ namespace GalsaRix
                 // zero-padded instead of keeping samples from the previous window.
                 if ((newWindowSize + Offset + pos) > (EndAudioDataSample - Offset))
                 {
-                    newWindowSize = (EndAudioDataSample - Offset - pos) / stepI;
+                    newWindowSize = EndAudioDataSample - Offset - pos;
                     fft.ClearInArray();
                 }
                 int j = 0;
@@ -359,7 +362,7 @@ namespace GalsaRix
                 int newWindowSize = _windowSize * stepI;
                 // Clips the last window so no write goes past endSample.
                 if ((newWindowSize + Offset + samplepos) > endSample)
-                    newWindowSize = (endSample - Offset - samplepos) / stepI;
+                    newWindowSize = endSample - Offset - samplepos;
                 for (int i = 0; i < newWindowSize; i += stepI)
                     audioData[i + Offset + samplepos + windowOffset] += (float)((fft.outArray[i / stepI] + windowOffset) / windowProcessSize);
 
@@ -421,7 +424,7 @@ namespace GalsaRix
                     int _windowSize = windowGrabSize;
                     int newWindowSize = _windowSize * stepI;
                     if ((newWindowSize + Offset + samplepos) > endSample)
-                        newWindowSize = (endSample - Offset - samplepos) / stepI;
+                        newWindowSize = endSample - Offset - samplepos;
                     for (int i = 0; i < newWindowSize; i += stepI)
                         audioData[i + Offset + samplepos + windowOffset] += (float)((fft.outArray[i / stepI] + windowOffset) / windowProcessSize);
                     processedWindows[windowI] = _iteration;

@@ -45,9 +45,10 @@ namespace GalsaRix
             srcFile.Add(LFile);
             srcFile.Add(RFile);
             // The two files can differ in length. GetStereoData and GetPeaks index RData up to
-            // LData's length.
+            // LData's length, so the right channel is cut or padded with silence to it.
             LData = WaveUtil.GetAudioFileSamples(LFile, sampleRate, 1, 0, 1e6f);
             RData = WaveUtil.GetAudioFileSamples(RFile, sampleRate, 1, 0, 1e6f);
+            Array.Resize(ref RData, LData.Length);
         }
         public List<string> GetSourceFiles()
         {

@@ -196,8 +196,8 @@ namespace GalsaRix
                 {
                 }
                 // The plan is destroyed before the handles are freed, because it still refers to
-                // the pinned memory.
-                fftw_destroy_plan(wPlan);
+                // the pinned memory. Destroying is a planner call, so it takes the planner lock.
+                lock (threadlock) fftw_destroy_plan(wPlan);
                 this.gcHandle1.Free();
                 this.gcHandle2.Free();
                 inArray = null;

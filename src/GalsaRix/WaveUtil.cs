@@ -201,7 +201,7 @@ namespace GalsaRix
     /// </summary>
     public void PlayPCMFloatData(ref int streamHandle, int channels, float[] data, int repeatN = 1)
     {
-      int len = (int)((data.GetUpperBound(0)) * sizeof(float) & 0xFFFFFF8);
+      int len = (int)(data.Length * sizeof(float) & 0xFFFFFF8);
       // The previous stream is freed first, so the caller's old handle is no longer valid
       // afterwards.
       Bass.StreamFree(streamHandle);
@@ -223,7 +223,7 @@ namespace GalsaRix
     /// </summary>
     public static void PlayPCMFloatDataGlobal(ref int streamHandle, int SampleRate, int channels, float[] data, int repeatN = 1)
     {
-      int len = (int)((data.GetUpperBound(0)) * sizeof(float) & 0xFFFFFF8);
+      int len = (int)(data.Length * sizeof(float) & 0xFFFFFF8);
       Bass.StreamFree(streamHandle);
       streamHandle = Bass.StreamCreate((int)SampleRate, channels, BassSampleFloat, StreamProcPush, 0);
       int dataError = Bass.ErrorGetCode();
@@ -244,8 +244,9 @@ namespace GalsaRix
 
     public static double GetPanningFromSamples(float LSample, float RSample)
     {
-      // Two silent samples count as centre, 0.5. Otherwise L 0.2 with R 0.6 gives 0.75.
-      if (LSample == 0 & RSample == 0)
+      // Two silent samples, or two that cancel out, count as centre, 0.5. Otherwise L 0.2 with
+      // R 0.6 gives 0.75.
+      if (LSample + RSample == 0)
       {
         return 0.5;
       }
@@ -301,7 +302,6 @@ namespace GalsaRix
         // Info is read before StreamFree, while the handle is still valid.
         Bass.ChannelGetInfo(stream, ref cInfo);
         Bass.StreamFree(stream);
-        // bufOut is only set for 1- or 2-channel sources.
         if (cInfo.chans == 2)
         {
           if (wChannels == 1)
@@ -323,6 +323,14 @@ namespace GalsaRix
           {
             bufOut = buf;
           }
+        }
+        else
+        {
+          // With more than two channels, the first two of each frame are taken as left and right.
+          bufOut = new float[buf.Length / cInfo.chans * 2];
+          for (int i = 0; i < bufOut.Length; i++)
+            bufOut[i] = buf[i / 2 * cInfo.chans + i % 2];
+          if (wChannels == 1) bufOut = ConvertSamplesToMono(bufOut);
         }
 
         if (cInfo.freq != wSampleRate)
@@ -429,7 +437,7 @@ namespace GalsaRix
           {
             y1L = InputBuffer[(intI + 1) * 2];
             y1R = InputBuffer[(intI + 1) * 2 + 1];
-            if ((intI + 2) * 2 + 3 < b)
+            if ((intI + 2) * 2 + 1 < b)
             {
               y2L = InputBuffer[(intI + 2) * 2];
               y2R = InputBuffer[(intI + 2) * 2 + 1];

@@ -20,6 +20,13 @@ namespace AIAudioPlayer.Tests
             Assert.Equal(0.5f / (float)Math.Sqrt(2), TestEnv.Rms(resampled, 1000, 80000, 2), 2);
             Assert.Equal(resampled[1000], resampled[1001]);
 
+            // Of three channels the first two are kept, at the file's rate or resampled.
+            string three = TestEnv.Tone("dec-3ch.wav", 1, 44100, 0.5f, 440, 880, 220);
+            float[] front = WaveUtil.GetAudioFileSamples(three, 44100, 2, 0, 0);
+            Assert.Equal(data[200], front[200], 3);
+            Assert.Equal(data[201], front[201], 3);
+            Assert.InRange(WaveUtil.GetAudioFileSamples(three, 48000, 1, 0, 0).Length, 48000 - 4, 48000 + 4);
+
             Assert.Null(WaveUtil.GetAudioFileSamples(Path.Combine(TestEnv.Dir, "missing.wav"), 44100, 2, 0, 0));
         }
 
@@ -65,6 +72,32 @@ namespace AIAudioPlayer.Tests
             output.SetAudioFromSpectrum(spectrum, 0, length, 1, 2);
             for (int i = 20000; i < 60000; i += 997)
                 Assert.Equal(OverlapGain * analysis.GetSampleData(i), output.GetSampleData(i), 2);
+
+            // Resynthesis of a range that ends mid-track, plain or preserving, fills it to its end.
+            var part = analysis.CloneWithClearedAudioData();
+            var preserved = analysis.CloneWithClearedAudioData();
+            preserved.ClearAudioData();
+            for (int offset = 0; offset < 2; offset++)
+            {
+                part.SetAudioFromSpectrum(spectrum, 0, 100000, offset, 2);
+                preserved.SetAudioFromSpectrumPreserve(spectrum, 0, 100000, offset, 2);
+            }
+            for (int i = 99000; i < 100000; i += 97)
+            {
+                Assert.Equal(OverlapGain * analysis.GetSampleData(i), part.GetSampleData(i), 2);
+                Assert.Equal(OverlapGain * analysis.GetSampleData(i), preserved.GetSampleData(i), 2);
+            }
+
+            // A right-channel window that reaches the last frame is read in full.
+            int last = length - 1 - 2 * 4096;
+            var tail = analysis.CloneWithClearedAudioData();
+            tail.SetAudioFromSpectrum(analysis.GetSpectrumFromAudio(last, length, 1, 2), last, length, 1, 2);
+            double[] hann = AudioFFTAnalysis.CreateWindow(4096, AudioFFTAnalysis.windowTypeEnum.Hann);
+            for (int k = 2000; k < 4000; k += 101)
+                Assert.Equal(analysis.GetSampleData(last + 1 + 2 * k) * hann[k], tail.GetSampleData(last + 1 + 2 * k), 3);
+
+            // An end past the track is cut to it.
+            analysis.TestProcess(1.9f, 5, false);
         }
 
         [Fact]
@@ -96,6 +129,12 @@ namespace AIAudioPlayer.Tests
             Assert.Equal(0f, mono[20]);
             Assert.NotEqual(0f, mono[5]);
             Assert.All(file.GetMonoData(-100, -1000, 1), v => Assert.Equal(0f, v));
+
+            // A shorter right file is padded with silence.
+            var padded = new AudioFile(left, TestEnv.Tone("right-short.wav", 0.5, 44100, 0.4f, 440));
+            Assert.Equal(0f, padded.GetStereoData()[2 * 30000 + 1]);
+            Assert.Equal(stereo[2 * 44000], padded.GetStereoData(44000, 50)[0]);
+            Assert.InRange(padded.GetPeaks(2, 10, 100)[1], 22050, 44100);
         }
 
         [Fact]
