@@ -154,7 +154,7 @@ namespace AIAudioPlayer
                     x1 = x2;
                     x2 = tmp;
                 }
-                this.Invalidate(new Rectangle(x1, 0, x2, this.Height));
+                panel1.Invalidate(new Rectangle(x1, 0, x2 - x1 + 1, this.Height));
             }
         }
         public float[] GetSampleData()
@@ -296,6 +296,7 @@ namespace AIAudioPlayer
                 }
                 // Clearing the cache forces the next paint to rebuild the bitmap from the new
                 // data.
+                bmpCache?.Dispose();
                 bmpCache = null;
 
             }
@@ -423,6 +424,7 @@ namespace AIAudioPlayer
                                 Array.Clear((Array)this.sampleData, dtc.samplePos, windowGrabSize * 2);
                             }
 
+                            bmpCache?.Dispose();
                             bmpCache = null;
                             panel1.Invalidate();
                         }
@@ -454,6 +456,7 @@ namespace AIAudioPlayer
 
             if (transferBlocks)
             {
+                bmpCache?.Dispose();
                 bmpCache = null;
                 panel1.Invalidate();
             }
@@ -503,6 +506,7 @@ namespace AIAudioPlayer
                         // plus one for the partial last pixel.
                         panelWidth = this.sampleData.Length / 2 / View_SamplesPerPixel_Int + 1;
                  
+                        bmpCache?.Dispose();
                         bmpCache = new Bitmap(panelWidth, panelHeight);
                         
 
@@ -571,6 +575,7 @@ namespace AIAudioPlayer
             SolidBrush brush = new SolidBrush(Color.FromArgb(30, Color.Gray));
             g.FillRectangle(brush, px1, 1, px2 - px1, panel1.Height-2);
             g.DrawRectangle(Pens.Gray, px1, 1, px2 - px1, panel1.Height-2);
+            brush.Dispose();
         }
 
 
@@ -675,7 +680,7 @@ namespace AIAudioPlayer
                             rect.Y = y;
                             g.FillRectangle(sb, rect);
                         }
-                        
+                        sb.Dispose();
                     }
 
                 }
@@ -781,13 +786,14 @@ namespace AIAudioPlayer
                         // If the new point crossed the other end, the ends were swapped. Flipping
                         // the index keeps pointing at the end just placed, so later clicks keep
                         // moving that end.
-                        if (!selection.sort()) prevSelectionClickN = (prevSelectionClickN + 1) & 1;
+                        if (selection.sort()) prevSelectionClickN = (prevSelectionClickN + 1) & 1;
                     }
                     else
                     {
                         selection.StartSample = samplePos;
                         selection.EndSample = selection.StartSample;
                     }
+                    prevSelectionClickX = e.X;
 
                     panel1.Invalidate();
                     SelectionChanged?.Invoke(this, selection);
@@ -1186,7 +1192,7 @@ namespace AIAudioPlayer
         {
             // The value is normalised to 0..1 and split into six bands of about 1/6. For example,
             // c = 0.5 starts the fourth band, giving pure green (0, 255, 0).
-            double c = Math.Min(((melScaleValue-minValue) / (maxValue-minValue)) * gainBoost, 1);
+            double c = Math.Max(Math.Min(((melScaleValue-minValue) / (maxValue-minValue)) * gainBoost, 1), 0);
 
             if (c < 0.166)
             {
@@ -1234,7 +1240,7 @@ namespace AIAudioPlayer
         {
 
            
-            double c = Math.Min(((melScaleValue - minValue) / (maxValue - minValue)) * gainBoost, 1);
+            double c = Math.Max(Math.Min(((melScaleValue - minValue) / (maxValue - minValue)) * gainBoost, 1), 0);
 
 
             if (c < 0.166)
@@ -1339,7 +1345,7 @@ namespace AIAudioPlayer
         private void SetSpectrumBrush_Green(double melScaleValue, double minValue, double maxValue, SolidBrush brush, float gainBoost)
         {
             
-            double c = Math.Min(((melScaleValue - minValue) / (maxValue - minValue)) * gainBoost, 1);
+            double c = Math.Max(Math.Min(((melScaleValue - minValue) / (maxValue - minValue)) * gainBoost, 1), 0);
             // Calculate the color based on the input value
 
             if (c < 0.166)

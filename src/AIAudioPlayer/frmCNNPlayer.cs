@@ -382,6 +382,7 @@ namespace AIAudioPlayer
                 if (!scrollTimePos.Capture)
                 {
                     scrollTimePos.Value = newScrollValue;
+                    _scrollTimePos_lastEventValue = newScrollValue;
                 }
 
                 _statusCleared = false;
@@ -402,6 +403,7 @@ namespace AIAudioPlayer
             lblTimePos.Text = "00:00";
             lblFilename.Text = "-";
             scrollTimePos.Value = 0;
+            _scrollTimePos_lastEventValue = 0;
         }
 
         private void btnBack5_Click(object sender, EventArgs e)
@@ -486,12 +488,14 @@ namespace AIAudioPlayer
             // Make sure there's a next item, and try to play it
             if (nextItem != null)
             {
+                // The current ID moves on even when the load fails, so the next call tries the
+                // item after it.
+                _curListItemID = nextItem.ID;
                 // Playback successful = select the next item
                 if (LoadAudioFile(nextItem.filePath))
                 {
-                    // Selection and the current ID only change when the load succeeds.
+                    // Selection only changes when the load succeeds.
                     listPlaylist.SelectedItem = nextItem;
-                    _curListItemID = nextItem.ID;
                     return true;
                 }
             }
@@ -511,7 +515,8 @@ namespace AIAudioPlayer
                 if (!scrollTimePos.Capture)
                 {
                     // The seek happens only when the mouse is released, using the last dragged
-                    // value. For example, 2500/10000 of 1764000 samples seeks to 441000.
+                    // value, or where the bar was last put when the thumb was clicked without a
+                    // drag. For example, 2500/10000 of 1764000 samples seeks to 441000.
                     int samplePos = (int)(((float)_scrollTimePos_lastEventValue / (float)scrollTimePos.Maximum) * modelplayer.FileLenghSamples);
                     modelplayer.Seek(samplePos);
                 }
@@ -521,8 +526,8 @@ namespace AIAudioPlayer
         private void scrollTimePos_ValueChanged(object sender, EventArgs e)
         {
 
-            // Changes made while the mouse is not captured come from the timer and must not be
-            // taken as a seek target.
+            // Changes made while the mouse is not captured come from the timer, which stores its
+            // value itself.
             if (scrollTimePos.Capture)
             {
                 // ValueChanged is drastically called thousands of times until mouse returns
@@ -841,6 +846,7 @@ namespace AIAudioPlayer
         {
             frmAbout frm = new frmAbout(AppName, Version);
             frm.ShowDialog();
+            frm.Dispose();
         }
 
         private void btnAddFiles_Click(object sender, EventArgs e)

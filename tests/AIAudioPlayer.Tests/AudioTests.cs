@@ -47,6 +47,10 @@ namespace AIAudioPlayer.Tests
                 float inputRms = TestEnv.Rms(input, start, length);
                 foreach (AudioFFTAnalysis part in wrapper.OutputAudio)
                     Assert.Equal(0.25f * OverlapGain, TestEnv.Rms(part.GetSampleData(start, length, true), 0, length) / inputRms, 2);
+
+                // A block past the end of the spectrum gives no result.
+                wrapper.NextBlockWindowI = wrapper.FFTResults.Count;
+                Assert.False(wrapper.ProcessNextBlock().valid);
             }
         }
 

@@ -26,13 +26,18 @@ namespace AIAudioPlayer.Tests
             float[] window = Enumerable.Range(0, 249).Select(i => i % 40 == 0 ? 0.02f : 0.0003f).ToArray();
             MLModel1.ModelInput input = DataLoader.CreateModelInput(window);
             Assert.Equal(window[0], input.Col2);
+            Assert.Equal(window[248], input.Col250);
             Assert.Contains(MLModel1.Predict(input).PredictedLabel, new[] { "guitar", "vocals", "sum" });
         }
 
         [Fact]
         public void WaveEditor_MoveToBCarriesTheSelectedWindowsAndClearsThemInA()
         {
-            float[] stereo = new AudioFile(TestEnv.Tone("editor.wav", 3, 44100, 0.5f, 440, 660)).GetStereoData();
+            // Noise, so that every bin shown is well above zero.
+            var random = new Random(1);
+            string noise = Path.Combine(TestEnv.Dir, "editor.wav");
+            WavWriter.WriteWav(noise, 44100, 16, 2, Enumerable.Range(0, 2 * 3 * 44100).Select(i => (float)random.NextDouble() - 0.5f).ToArray());
+            float[] stereo = new AudioFile(noise).GetStereoData();
             var editors = new Dictionary<string, ctrlWaveEditor>();
             using (var form = new Form())
             {
@@ -53,8 +58,14 @@ namespace AIAudioPlayer.Tests
                 form.Show();
                 Assert.All((List<ctrlWaveEditor.FFTResultData>)TestEnv.Field(a, "fftData"), w => Assert.InRange(w.category, 0, 2));
 
+                // The last columns have no window.
+                var panel = (Control)TestEnv.Field(a, "panel1");
+                using (var bitmap = new Bitmap(panel.Width, panel.Height))
+                using (Graphics g = Graphics.FromImage(bitmap))
+                    TestEnv.Raise(panel, "OnPaint", new PaintEventArgs(g, panel.ClientRectangle));
+
                 // A right-click 10 px in selects the first second (4410 frames a pixel).
-                TestEnv.Raise(TestEnv.Field(a, "panel1"), "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, 10, 5, 0));
+                TestEnv.Raise(panel, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, 10, 5, 0));
                 Assert.Equal(44100, a.selection.GetLength());
                 var moveToB = ((Control)TestEnv.Field(a, "flowLayoutPanel1")).Controls.OfType<Button>().Single(c => c.Text == "Move to B");
                 moveToB.PerformClick();
@@ -66,6 +77,16 @@ namespace AIAudioPlayer.Tests
                 Assert.All(inA.Take(moved), v => Assert.Equal(0f, v));
                 Assert.Equal(stereo.Skip(moved), inA.Skip(moved));
                 Assert.All(inB.Skip(moved), v => Assert.Equal(0f, v));
+
+                // The end just placed is the one the next right-click moves.
+                TestEnv.Raise(panel, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, 20, 5, 0));
+                Assert.Equal(new[] { 0, 88200 }, new[] { a.selection.StartSample, a.selection.EndSample });
+
+                // The play cursor is redrawn where it moves to.
+                var redrawn = Rectangle.Empty;
+                panel.Invalidated += (s, e) => redrawn = e.InvalidRect;
+                a.PlayCursor_SamplePos = 5 * 4410;
+                Assert.True(redrawn.Contains(5, 0), redrawn.ToString());
             }
         }
 

@@ -114,6 +114,14 @@ namespace AIAudioPlayer.Tests
                 Assert.Equal(0, w.Player.CurSamplePos % 2);
                 Assert.InRange(w.Player.CurSamplePos, w.Player.FileLenghSamples / 4 - 2, w.Player.FileLenghSamples / 4);
 
+                // Playing on from 8 s, the thumb clicked without a drag does not go back to the quarter.
+                w.Click("btnForward5");
+                w.Click("btnPlay");
+                Assert.True(TestEnv.WaitFor(() => bar.Value > bar.Maximum / 2));
+                TestEnv.Raise(bar, "OnMouseCaptureChanged", EventArgs.Empty);
+                Assert.False(TestEnv.WaitFor(() => w.Player.CurSamplePos < w.Player.FileLenghSamples / 2, 500));
+                w.Click("btnStop");
+
                 w.Player.Seek(12345);
                 Assert.Equal(12344, w.Player.CurSamplePos);
             }
@@ -134,6 +142,22 @@ namespace AIAudioPlayer.Tests
                 Assert.True(TestEnv.WaitFor(() => w.CurrentFile == SongB));
                 Assert.Equal(SongB, w.Player.SrcAudioPath);
                 Assert.True(w.Player.IsPlaying);
+            }
+
+            // With no one handling Finished, a song played to its end leaves the player stopped,
+            // and it plays again; disposed while playing, its thread ends.
+            using (var player = new ModelPlayer(SongA, new CNNTensorFlowModel()))
+            {
+                Assert.Equal(ModelPlayer.InitResult.Success, player.Init());
+                player.Play();
+                Assert.True(TestEnv.WaitFor(() => !player.IsPlaying));
+                Assert.True(player.IsFinished);
+                player.Seek(0);
+                player.Play();
+                Assert.True(player.IsPlaying);
+                player.Dispose();
+                Assert.False(player.IsPlaying);
+                Assert.False(((System.Threading.Thread)TestEnv.Field(player, "thread_play")).IsAlive);
             }
         }
 
@@ -289,6 +313,18 @@ namespace AIAudioPlayer.Tests
 
                 Assert.True(w.Form.LoadAudioFile(SongA));
                 Assert.True(w.Form.LoadAudioFile(bad));
+                Assert.True(w.Player.IsPlaying);
+
+                // A next item that fails is passed over by the next Play.
+                string broken = Path.Combine(TestEnv.Dir, "broken.wav");
+                File.WriteAllText(broken, "not audio");
+                w.SetPlaylist(SongA, broken, SongB);
+                w.Playlist.SelectedIndex = 0;
+                TestEnv.Raise(w.Playlist, "OnDoubleClick", EventArgs.Empty);
+                w.Click("btnNext");
+                Assert.Null(w.Player);
+                w.Click("btnPlay");
+                Assert.Equal(SongB, w.CurrentFile);
                 Assert.True(w.Player.IsPlaying);
             }
         }

@@ -70,7 +70,7 @@ namespace AIAudioPlayer.ML
             var row = new MLModel1.ModelInput();
 
             // Cell i-2 is stored in Col{i}, so Col0 and Col1 keep their default values.
-            for (var i = 2; i < cells.Length; i++)
+            for (var i = 2; i < cells.Length + 2; i++)
             {
                 var prop = _props[i];
                 object val = Convert.ChangeType(cells[i - 2], prop.PropertyType);

@@ -79,7 +79,7 @@ namespace AIAudioPlayer.ML
         /// </summary>
         public float CurTimePos { get { return _curSamplePos / (float)(inputAudio.sampleRate * 2); } }
 
-        public float FileLengthSecs { get { return inputAudio.GetAudioDataLength() / (inputAudio.sampleRate * 2);  } }
+        public float FileLengthSecs { get { return inputAudio.GetAudioDataLength() / (float)(inputAudio.sampleRate * 2);  } }
         public float FileLenghSamples { get { return inputAudio.GetAudioDataLength();  } }
 
         public bool IsPlaying { get { return _isPlaying; } }
@@ -150,8 +150,11 @@ namespace AIAudioPlayer.ML
                 }             
                 Thread.Sleep(20);
             }
-            // When the play loop ends, the look-ahead thread ends too.
+            // When the play loop ends, the look-ahead thread ends too, and a song played to its end
+            // leaves the player stopped.
             _thread_runModel_Stop = true;
+            thread_runModel.Join();
+            _isPlaying = false;
         }
 
         public void SetChannelLevel(int channelI, float level)
@@ -195,6 +198,7 @@ namespace AIAudioPlayer.ML
                 thread_play.Start();
 
                 // Polls the finished flag once a second and stops after raising the event once.
+                _timerIsFinished?.Dispose();
                 _timerIsFinished = new System.Timers.Timer(1000);               
                 _timerIsFinished.Elapsed += timerIsFinishedTick;
                 _timerIsFinished.AutoReset = true;
@@ -321,6 +325,8 @@ namespace AIAudioPlayer.ML
             {
                 if (disposing)
                 {
+                    Stop();
+                    _timerIsFinished?.Dispose();
                     _modelWrapper.Dispose();
                 }
                 // The stream is freed even when called without disposing, while the wrapper is

@@ -308,6 +308,14 @@ namespace AIAudioPlayer.ML
                             }
                         }
 
+                        // A block with no entries past the crop lies past the song's end: nothing
+                        // is written and the result stays invalid.
+                        if (convertedFFTDataOut[0].Count == 0)
+                        {
+                            _processingBlock = false;
+                            return res;
+                        }
+
                         //set to audio
                         var windowCount = (int)this.windowSize / 2;
                         // With windowSize 4096, this is 8192 samples added past the last window
